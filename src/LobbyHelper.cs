@@ -50,6 +50,7 @@ public class LobbyHelper : MonoBehaviour
         if (lobby == null) {
             return;
         }
+        lobbyName = GetCleanName(lobbyName);
         LobbyName = lobbyName;
 
         // This debounces typing: only the last name that is still unchanged after the delay is
