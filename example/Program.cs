@@ -33,6 +33,7 @@ while ((line = Console.ReadLine()) != null)
     else if (words.Length == 2 && words[0] == "select")
     {
         dropdown.value = int.Parse(words[1]);
+        Console.WriteLine("selected " + dropdown.options[dropdown.value]);
     }
     else if (line == "join")
     {
