@@ -149,7 +149,7 @@ public class LobbyHelper : MonoBehaviour
             DataObject join_code = new DataObject(DataObject.VisibilityOptions.Public);
             // TryGetValue overwrites join_code with null when the key is absent.
             lobby.Data.TryGetValue("JoinCode", out join_code);
-            relayCode = join_code.Value;
+            relayCode = join_code?.Value;
             bool success = await StartClientWithRelay(relayCode);
             Debug.Log("Join " + relayCode + " " + (success ? "Success" : "Failed"));
         }
@@ -270,6 +270,9 @@ public class LobbyHelper : MonoBehaviour
             Debug.Log("Cannot start multiplayer. Too many players right now.");
             return false;
         }
+        if (string.IsNullOrEmpty(joinCode)) {
+            return false;
+        }
 
         // The network manager is shut down first so that a running host or client session does not
         // block StartClient.
@@ -283,6 +286,6 @@ public class LobbyHelper : MonoBehaviour
                                                          useWebSocket? "wss": "dtls"));
         transport.UseWebSockets = useWebSocket;
 
-        return (!string.IsNullOrEmpty(joinCode)) && NetworkManager.Singleton.StartClient();
+        return NetworkManager.Singleton.StartClient();
     }
 }
