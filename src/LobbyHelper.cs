@@ -98,6 +98,11 @@ public class LobbyHelper : MonoBehaviour
     {
         // Create relay code instead
         relayCode = await StartHostWithRelay();
+        // If hosting failed, relayCode is null and there is no game to advertise.
+        if (relayCode == null) {
+            Debug.Log("Create Failed");
+            return;
+        }
 
         // Any earlier lobby is dropped before the new one is created, so this player advertises
         // only one lobby at a time.
@@ -119,8 +124,6 @@ public class LobbyHelper : MonoBehaviour
                 }
             }
         };
-        // If hosting failed, relayCode is null and the lobby is still created with a null
-        // JoinCode.
         lobby = await LobbyService.Instance.CreateLobbyAsync(LobbyName, maxPlayers, options);
         // Lobbies the host stops pinging go inactive, so a ping is sent every 15 seconds until the
         // lobby field is cleared.

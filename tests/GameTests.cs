@@ -174,10 +174,7 @@ public class GameTests : IDisposable
         scene.LobbyHelper.RefreshLobbies(); // 40 players listed before the game starts
         Frame();
         scene.LobbyHelper.JoinLobby();
-        Lobby own = Own(); // left behind by joining the other
         await LobbyService.Instance.DeleteLobbyAsync(full.Id);
-        await LobbyService.Instance.DeleteLobbyAsync(own.Id);
-        Assert.False(scene.NetworkManager.IsClient);
-        Assert.Null(own.Data["JoinCode"].Value);
+        Assert.False(scene.NetworkManager.IsClient); // neither hosted nor joined
     }
 }
