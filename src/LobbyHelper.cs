@@ -145,9 +145,11 @@ public class LobbyHelper : MonoBehaviour
     {
         try
         { 
-            // Joining replaces the host's own lobby reference without deleting it, which also ends
-            // that lobby's heartbeat loop.
-            lobby = await LobbyService.Instance.JoinLobbyByIdAsync(GetSelectedLobbyID());
+            // Once the join is accepted, the host's own lobby is deleted and replaced by the joined
+            // one.
+            Lobby joinedLobby = await LobbyService.Instance.JoinLobbyByIdAsync(GetSelectedLobbyID());
+            DeleteCurrentLobby();
+            lobby = joinedLobby;
 
             DataObject join_code = new DataObject(DataObject.VisibilityOptions.Public);
             // TryGetValue overwrites join_code with null when the key is absent.

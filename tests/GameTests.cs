@@ -144,10 +144,11 @@ public class GameTests : IDisposable
         scene.LobbyHelper.JoinLobby(); // nothing selected: the list was never refreshed
         Assert.True(scene.NetworkManager.IsServer);
         scene.LobbyHelper.RefreshLobbies();
+        Lobby own = Own();
         scene.LobbyHelper.JoinLobby();
         Assert.False(scene.NetworkManager.IsServer);
         Assert.True(scene.NetworkManager.IsClient);
-        Assert.Equal(2, Own().Players.Count);
+        Assert.Equal(2, own.Players.Count);
     }
 
     [Fact]
