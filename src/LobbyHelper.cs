@@ -129,7 +129,7 @@ public class LobbyHelper : MonoBehaviour
         // lobby field is cleared.
         StartCoroutine(HeartbeatLobbyCoroutine(15));
 
-        Debug.Log("Create "+ (relayCode == null?"Failed": relayCode));
+        Debug.Log("Create "+ relayCode);
     }
 
     IEnumerator HeartbeatLobbyCoroutine(float waitTimeSeconds) {
