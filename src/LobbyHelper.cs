@@ -151,9 +151,8 @@ public class LobbyHelper : MonoBehaviour
             DeleteCurrentLobby();
             lobby = joinedLobby;
 
-            DataObject join_code = new DataObject(DataObject.VisibilityOptions.Public);
-            // TryGetValue overwrites join_code with null when the key is absent.
-            lobby.Data.TryGetValue("JoinCode", out join_code);
+            // TryGetValue sets join_code to null when the key is absent.
+            lobby.Data.TryGetValue("JoinCode", out DataObject join_code);
             relayCode = join_code?.Value;
             bool success = await StartClientWithRelay(relayCode);
             Debug.Log("Join " + relayCode + " " + (success ? "Success" : "Failed"));
