@@ -255,14 +255,14 @@ public class LobbyHelper : MonoBehaviour
 
         bool useWebSocket = alwaysWebSocket;
 
-        Allocation allocation = await Unity.Services.Relay.RelayService.Instance.CreateAllocationAsync(maxConnections);
+        Allocation allocation = await RelayService.Instance.CreateAllocationAsync(maxConnections);
         UnityTransport transport = NetworkManager.Singleton.GetComponent<UnityTransport>();
         // The relay endpoint type must match the transport mode: wss for WebSockets, dtls
         // otherwise.
         transport.SetRelayServerData(new RelayServerData(allocation,
                                                          useWebSocket? "wss": "dtls"));
         transport.UseWebSockets = useWebSocket;
-        string joinCode = await Unity.Services.Relay.RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
+        string joinCode = await RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
 
         // A null result means hosting failed, and the caller logs it as failed.
         return NetworkManager.Singleton.StartHost()? joinCode: null;
