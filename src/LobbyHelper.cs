@@ -233,10 +233,10 @@ public class LobbyHelper : MonoBehaviour
     /// </summary>
     public string GetCleanName(string RawText) {
         string cleanedName = "";
-        foreach (char ch in RawText.ToCharArray()) {
+        foreach (char ch in RawText) {
             // Allows underscores
             if (char.IsLetterOrDigit(ch) || ch == '_') {
-                cleanedName+=ch.ToString();
+                cleanedName+=ch;
             }
         }
         // If nothing is left after cleaning it just becomes a default name
