@@ -17,7 +17,7 @@ public class CameraController : MonoBehaviour
     public float VerticalOffset = 1;
     public float SideOffset = .5f;
     private Vector3 Position;
-    private Vector3 EularAngles;
+    private Vector3 EulerAngles;
     
     void Start()
     {
@@ -31,14 +31,14 @@ public class CameraController : MonoBehaviour
             RotateHorizontal(Input.mousePositionDelta.x);
             RotateVertical(Input.mousePositionDelta.y);
             Zoom(-Input.mouseScrollDelta.y);
-            EularAngles.x= GetPitch();
-            EularAngles.y = GetYaw();
+            EulerAngles.x= GetPitch();
+            EulerAngles.y = GetYaw();
             // The camera sits VerticalOffset above the target, pulled back along its view
             // direction by GetDistance and shifted sideways by GetSideOffset, so the target stays
             // framed slightly off-centre.
-            Position = FollowObject.transform.position + Vector3.up * VerticalOffset - Quaternion.Euler(EularAngles) * Vector3.forward * (GetDistance()) + Quaternion.Euler(EularAngles)*Vector3.right*GetSideOffset();
+            Position = FollowObject.transform.position + Vector3.up * VerticalOffset - Quaternion.Euler(EulerAngles) * Vector3.forward * (GetDistance()) + Quaternion.Euler(EulerAngles)*Vector3.right*GetSideOffset();
  
-            transform.SetPositionAndRotation(Position, Quaternion.Euler(EularAngles));
+            transform.SetPositionAndRotation(Position, Quaternion.Euler(EulerAngles));
         }
     }
     public float GetYaw()
