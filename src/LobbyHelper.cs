@@ -280,7 +280,7 @@ public class LobbyHelper : MonoBehaviour
 
         // The network manager is shut down first so that a running host or client session does not
         // block StartClient.
-        NetworkManager.Singleton.Shutdown(); // 💥 Force leave previous one
+        NetworkManager.Singleton.Shutdown();
 
         bool useWebSocket = alwaysWebSocket;
 
