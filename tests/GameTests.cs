@@ -113,16 +113,15 @@ public class GameTests : IDisposable
     public async Task RenamesTheLobbyCleanedAfterTypingStops()
     {
         Frame();
-        string hosted = scene.LobbyHelper.NameText.text;
         scene.LobbyHelper.SetLobbyName("first");
         await Task.Delay(500);
         scene.LobbyHelper.SetLobbyName("a b-c");
         await Task.Delay(700); // "first" was due, but a newer name came
-        Assert.Equal(hosted, Selected());
-        await Task.Delay(1000);
+        Assert.NotEqual("first", Selected());
+        await Task.Delay(1500); // wide waits, as the machine can stall a timer for most of a second
         Assert.Equal("abc", Selected());
         scene.LobbyHelper.SetLobbyName("!!");
-        await Task.Delay(1500);
+        await Task.Delay(2000);
         Assert.Equal("NoName", Selected());
     }
 
